@@ -1,0 +1,11 @@
+/*
+ * Static class with only an empty static constructor and no members.
+ */
+namespace ShowMeTheXAML
+{
+    public static class XamlDictionary
+    {
+        static XamlDictionary() {
+        }
+    }
+}
