@@ -187,15 +187,17 @@ namespace Petti
 
             // Polls every 500 ms, starting at once. Only when the status reads Stopped does it
             // start the service and dispose itself. Pending states wait for the next tick, and a
-            // failed start is logged and retried on later ticks.
-            _svcManagerStartTimer = new Timer(_ =>
+            // failed start is logged and retried on later ticks. The callback disposes its own
+            // timer, not the field, which a later restart may already have replaced.
+            Timer? startTimer = null;
+            startTimer = new Timer(_ =>
             {
                 try
                 {
                     if (_serviceManager.IsServiceStopped())
                     {
                         _serviceManager.Start();
-                        _svcManagerStartTimer?.Dispose();
+                        startTimer?.Dispose();
                     }
                 }
                 catch (Exception x)
@@ -203,6 +205,7 @@ namespace Petti
                     Logger.LogError("Failed to start service. Reason: " + x);
                 }
             });
+            _svcManagerStartTimer = startTimer;
             _svcManagerStartTimer.Change(TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
         }
 
