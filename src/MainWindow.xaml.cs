@@ -48,11 +48,11 @@ namespace Petti
 
         private void MainWindow_OnContentRendered(object sender, EventArgs e)
         {
-            Thread pipeThreadThread = new Thread(() => PipeThread(_pipeThreadCancellationTokenSource.Token));
+            Thread pipeThread = new Thread(() => PipeThread(_pipeThreadCancellationTokenSource.Token));
             // A background thread does not keep the process alive, so a thread blocked in Connect
             // or ReadLine ends with the app even though cancellation cannot interrupt those calls.
-            pipeThreadThread.IsBackground = true;
-            pipeThreadThread.Start();
+            pipeThread.IsBackground = true;
+            pipeThread.Start();
         }
 
         /// <summary>
